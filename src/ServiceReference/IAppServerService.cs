@@ -18,6 +18,7 @@ namespace KFdArconBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdArconWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKFdArconWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdArconWCF/AS_GetParams", ReplyAction="http://kactus/IKFdArconWCF/AS_GetParamsResponse")]
