@@ -119,6 +119,7 @@ namespace AppServer
         {
             MethodInfo method = typeof(IAppServerService).GetMethods()
                 .First(m => m.GetCustomAttribute<OperationContractAttribute>().Action == request.Headers.Action);
+            string replyAction = method.GetCustomAttribute<OperationContractAttribute>().ReplyAction;
             ParameterInfo[] parameters = method.GetParameters();
             object[] args = new object[parameters.Length];
             XmlDictionaryReader body = request.GetReaderAtBodyContents();
@@ -132,7 +133,7 @@ namespace AppServer
             {
                 if (method.Name != "ProgramLogin") service.CheckLogin();
                 object result = method.Invoke(service, args);
-                reply = Message.CreateMessage(request.Version, method.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Reply(method, result, args));
+                reply = Message.CreateMessage(request.Version, replyAction, new Reply(method, result, args));
             }
             catch (Exception ex)
             {

@@ -198,7 +198,7 @@ namespace KFdArconBD.Tests
             object dataOut;
             string error;
             Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
-            Thread.Sleep(1500);
+            Thread.Sleep(2000);
             return server;
         }
 
