@@ -311,11 +311,11 @@ namespace KFdArconBD
             }
             catch (TimeoutException ex)
             {
-                // A timeout does not throw: it returns 0 with the exception text in p_txtError,
-                // and InicializaServer treats a 0 result as success.
+                // A timeout does not throw: it returns 1, a failed login, with the exception text
+                // in p_txtError, which InicializaServer raises as a COM error.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception EX)
             {
@@ -559,8 +559,8 @@ namespace KFdArconBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // A new wrapper is created on every call, and the previous channel is neither closed
-            // nor reused here.
+            // A new wrapper is created on every call; the previous channel is aborted, not reused.
+            if (com != null) (com as IClientChannel).Abort();
             ServiceWrapper<ServiceReference.IAppServerService> proxy = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
             com = proxy.Channel;
         }

@@ -51,16 +51,21 @@ namespace KFdArconBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_WithNothingListening_IsACOMException()
+        public void ProgramLogin_WithoutAnAnsweringServer_Fails()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            // A listener that never accepts: the login times out (after a minute) and is a failure.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             KFdArcon server = new KFdArcon();
             server.Set_Appserver("localhost", port.ToString());
             object dataOut;
             string error;
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            Assert.Contains("timeout", error);
+
+            listener.Stop();
+            server.Set_Appserver("localhost", port.ToString());
             Assert.Throws<COMException>(() => server.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
         }
 
