@@ -35,8 +35,8 @@ namespace KFdArconBD
         /// <summary>
         /// Remembered by Set_Appserver so InicializaServer can rebuild an identical proxy.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Fixed user-facing text appended to the exception type name when a call is reported as a
         /// lost or expired session instead of passing the raw WCF message.
@@ -546,7 +546,7 @@ namespace KFdArconBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Set_Appserver must run first because ProgramLogin is sent over the new channel held
             // in com.
@@ -554,14 +554,14 @@ namespace KFdArconBD
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // A new wrapper is created on every call; the previous channel is aborted, not reused.
             if (com != null) (com as IClientChannel).Abort();
-            ServiceWrapper<ServiceReference.IAppServerService> proxy = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IAppServerService> proxy = new ServiceWrapper<ServiceReference.IAppServerService>(host, port);
             com = proxy.Channel;
         }
 
