@@ -100,7 +100,7 @@ namespace KFdArconBD
             object[] parameters;
             // The service signature takes object[], so a single scalar parameter is wrapped into a
             // one-element array.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 parameters = (object[])Params;
             else
             {
@@ -149,7 +149,7 @@ namespace KFdArconBD
             object[] parameters;
             // A Null variant is sent as a one-element array holding an empty string; any other
             // value must already be an object[] or the cast throws and is reported as a COM error.
-            if ((Data is System.DBNull)) parameters = new object[1] { "" };
+            if (Data is System.DBNull) parameters = new object[1] { "" };
             else parameters = (object[])Data;
 
 
@@ -332,10 +332,8 @@ namespace KFdArconBD
 
             try
             {
-                // The preallocated array is replaced by the out argument; only the service's array
-                // is handed back.
-                object[] pDataOUTLoc = new object[3];
-                int x = (com.Generic(parameters, out pDataOUTLoc));
+                object[] pDataOUTLoc;
+                int x = com.Generic(parameters, out pDataOUTLoc);
 
                 pDataOUT = pDataOUTLoc;
                 return x;
@@ -416,7 +414,7 @@ namespace KFdArconBD
                 // The caller must pass an array variant; anything else fails the cast and becomes
                 // a COM error carrying the exception type name.
                 object[] pArrProgramaLoc = (object[])pArrPrograma;
-                object[] pDataOUTLoc = new object[3];
+                object[] pDataOUTLoc;
                 com.BuscarPathProgramaArreglo(pArrProgramaLoc, pStParams, pStTipUsua, pStCodUsua, out pDataOUTLoc);
                 pDataOUT = pDataOUTLoc;
             }
@@ -443,9 +441,7 @@ namespace KFdArconBD
             try
             {
                 object[] pDataINLoc = (object[])pDataIN;
-                int x = com.GenerarRMT(pDataINLoc);
-
-                return x;
+                return com.GenerarRMT(pDataINLoc);
             }
             catch (System.ServiceModel.FaultException ex)
             {
